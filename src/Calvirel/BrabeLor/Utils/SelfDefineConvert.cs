@@ -7,6 +7,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Calvirel.BrabeLor.Utils;
+using ZenneVio.RenmeVex.LogHandler;
 
 namespace Calvirel.BrabeLor.Utils
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using ZenneVio.RenmeVex.LogHandler;
 
 namespace ZenneVio.RenmeVex.Utils
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.IO;
+using ZenneVio.RenmeVex.LogHandler;
 
 namespace ZenneVio.RenmeVex.Utils
 {

@@ -6,6 +6,8 @@ using System.Runtime.InteropServices;
 
 namespace ZenneVio.RenmeVex.Utils
 {
+    using ZenneVio.RenmeVex.LogHandler;
+
     public class SingleInstance
     {
         const int WS_SHOWNORMAL = 1;

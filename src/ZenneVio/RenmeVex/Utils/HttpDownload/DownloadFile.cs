@@ -7,6 +7,7 @@ using System.Web;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using ZenneVio.RenmeVex.Utils;
+using ZenneVio.RenmeVex.LogHandler;
 
 namespace ZenneVio.RenmeVex.Utils.HttpDownload
 {
@@ -343,6 +344,7 @@ namespace ZenneVio.RenmeVex.Utils.HttpDownload
                         }
                     }
                 }
+                SaveFile(_fileInfo.FileName + ".cfg");
             }
 
         }

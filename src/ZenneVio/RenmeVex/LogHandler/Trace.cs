@@ -1,0 +1,33 @@
+namespace ZenneVio.RenmeVex.LogHandler
+{
+    /// <summary>
+    /// Writes one log line through System.Diagnostics.Trace, marked with its level. The message is
+    /// formatted with its arguments; a message that comes with none is written as it stands.
+    /// </summary>
+    public static class Trace
+    {
+        public static void Information(string message, params object[] args)
+        {
+            Write("Information", message, args);
+        }
+
+        public static void Warning(string message, params object[] args)
+        {
+            Write("Warning", message, args);
+        }
+
+        public static void Error(string message, params object[] args)
+        {
+            Write("Error", message, args);
+        }
+
+        private static void Write(string level, string message, object[] args)
+        {
+            if (args != null && args.Length > 0)
+            {
+                message = string.Format(message, args);
+            }
+            System.Diagnostics.Trace.WriteLine(message, level);
+        }
+    }
+}
