@@ -24,19 +24,31 @@ namespace ZenneVio.RenmeVex.Utils.Tests
             return photo;
         }
 
-        private static Bitmap Print(PrintHelper helper, PrintSize size, bool shrinkFit, params Image[] photos)
+        /// <summary>
+        /// Draws the photos on a white page of pageBound's size through the overload with or
+        /// without the margin bound.
+        /// </summary>
+        private static Bitmap Print(PrintHelper helper, PrintSize size, RectangleF pageBound, bool shrinkFit, bool withMargin, params Image[] photos)
         {
-            Bitmap page = Photo((int)PageBound.Width, (int)PageBound.Height, Color.White);
+            Bitmap page = Photo((int)pageBound.Width, (int)pageBound.Height, Color.White);
             helper.ImageSize = size;
             using (Graphics g = Graphics.FromImage(page))
             {
-                if (shrinkFit)
+                if (shrinkFit && withMargin)
                 {
-                    helper.PrintImageBySizeShrinkFit(photos, g, PageBound, MarginBound, 0);
+                    helper.PrintImageBySizeShrinkFit(photos, g, pageBound, MarginBound, 0);
+                }
+                else if (shrinkFit)
+                {
+                    helper.PrintImageBySizeShrinkFit(photos, g, pageBound, 0);
+                }
+                else if (withMargin)
+                {
+                    helper.PrintImageBySize(photos, g, pageBound, MarginBound, 0);
                 }
                 else
                 {
-                    helper.PrintImageBySize(photos, g, PageBound, MarginBound, 0);
+                    helper.PrintImageBySize(photos, g, pageBound, 0);
                 }
             }
             return page;
@@ -50,13 +62,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void A5X7PhotoIsCentredOnThePage()
         {
-            Bitmap page = Photo(850, 1100, Color.White);
-            PrintHelper helper = new PrintHelper();
-            helper.ImageSize = PrintSize.Size5X7;
-            using (Graphics g = Graphics.FromImage(page))
-            {
-                helper.PrintImageBySize(new Image[] { Photo(50, 70, Color.Red) }, g, PageBound, 0);
-            }
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size5X7, PageBound, false, false, Photo(50, 70, Color.Red));
 
             AssertColor(Color.Red, page, 200, 225);
             AssertColor(Color.Red, page, 650, 875);
@@ -74,7 +80,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
                 g.FillRectangle(Brushes.Red, 70, 0, 160, 200);
             }
 
-            Bitmap page = Print(new PrintHelper(), PrintSize.FullPage, false, scene);
+            Bitmap page = Print(new PrintHelper(), PrintSize.FullPage, PageBound, false, true, scene);
 
             AssertColor(Color.Red, page, 60, 60);
             AssertColor(Color.Red, page, 790, 1040);
@@ -85,15 +91,15 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void SmallSizesFollowThePhotosShape()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, false, Photo(60, 40, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, false, true, Photo(60, 40, Color.Red));
             AssertColor(Color.Red, page, 130, 355);
             AssertColor(Color.White, page, 130, 345);
 
-            page = Print(new PrintHelper(), PrintSize.Size2X3, false, Photo(40, 60, Color.Red));
+            page = Print(new PrintHelper(), PrintSize.Size2X3, PageBound, false, true, Photo(40, 60, Color.Red));
             AssertColor(Color.Red, page, 330, 405);
             AssertColor(Color.White, page, 320, 405);
 
-            page = Print(new PrintHelper(), PrintSize.Size8X10, false, Photo(100, 80, Color.Red));
+            page = Print(new PrintHelper(), PrintSize.Size8X10, PageBound, false, true, Photo(100, 80, Color.Red));
             AssertColor(Color.Red, page, 10, 155);
             AssertColor(Color.White, page, 10, 145);
         }
@@ -101,13 +107,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void ShrinkFitDrawsTheWholePhotoInsideTheSize()
         {
-            PrintHelper helper = new PrintHelper();
-            Bitmap page = Photo(850, 1100, Color.White);
-            helper.ImageSize = PrintSize.Size4X6;
-            using (Graphics g = Graphics.FromImage(page))
-            {
-                helper.PrintImageBySizeShrinkFit(new Image[] { Photo(200, 100, Color.Red) }, g, PageBound, 0);
-            }
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, true, false, Photo(200, 100, Color.Red));
 
             AssertColor(Color.Red, page, 130, 405);
             AssertColor(Color.Red, page, 720, 695);
@@ -118,7 +118,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void WalletRepeatsThePhotoInEightCells()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Wallet, true, Photo(30, 20, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Wallet, PageBound, true, true, Photo(30, 20, Color.Red));
 
             for (int row = 0; row < 4; row++)
             {
@@ -135,14 +135,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void LandscapeWalletLaysFourAcrossAndTwoDown()
         {
-            RectangleF landscapePage = new RectangleF(0, 0, 1100, 850);
-            Bitmap page = Photo(1100, 850, Color.White);
-            PrintHelper helper = new PrintHelper(true, 100);
-            helper.ImageSize = PrintSize.Wallet;
-            using (Graphics g = Graphics.FromImage(page))
-            {
-                helper.PrintImageBySize(new Image[] { Photo(20, 30, Color.Red) }, g, landscapePage, 0);
-            }
+            Bitmap page = Print(new PrintHelper(true, 100), PrintSize.Wallet, new RectangleF(0, 0, 1100, 850), false, false, Photo(20, 30, Color.Red));
 
             for (int column = 0; column < 4; column++)
             {
@@ -167,14 +160,14 @@ namespace ZenneVio.RenmeVex.Utils.Tests
             // Slot centres, row by row: top-left, top-right, bottom-left, bottom-right.
             Point[] slots = { new Point(241, 291), new Point(608, 291), new Point(241, 808), new Point(608, 808) };
 
-            Bitmap page = Print(new PrintHelper(), PrintSize.VerCard, false, photos);
+            Bitmap page = Print(new PrintHelper(), PrintSize.VerCard, PageBound, false, true, photos);
             int[] verCardSlots = { 0, 2, 3, 1 };
             for (int i = 0; i < 4; i++)
             {
                 AssertColor(colors[i], page, slots[verCardSlots[i]].X, slots[verCardSlots[i]].Y);
             }
 
-            page = Print(new PrintHelper(), PrintSize.HorCard, true, photos);
+            page = Print(new PrintHelper(), PrintSize.HorCard, PageBound, true, true, photos);
             int[] horCardSlots = { 1, 3, 2, 0 };
             for (int i = 0; i < 4; i++)
             {
