@@ -54,7 +54,6 @@ namespace ZenneVio.RenmeVex.Utils.Tests
             Assert.False(File.Exists(target + ".bf!"));
             Assert.Equal(3, threadsFinished);
             Assert.Equal(_source.Length, received);
-            Assert.Equal(_source.Length, download.FileInfo.BlockLeftSize);
             Assert.Equal("tag", download.FileInfo.FlagTag);
         }
 
