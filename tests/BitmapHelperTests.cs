@@ -8,7 +8,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
 {
     public class BitmapHelperTests
     {
-        private static Bitmap Filled(int width, int height, Color color)
+        internal static Bitmap Filled(int width, int height, Color color)
         {
             Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format32bppArgb);
             bitmap.SetResolution(96, 96);

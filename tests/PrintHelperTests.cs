@@ -14,23 +14,13 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         private static readonly RectangleF PageBound = new RectangleF(0, 0, 850, 1100);
         private static readonly Rectangle MarginBound = new Rectangle(50, 50, 750, 1000);
 
-        private static Bitmap Photo(int width, int height, Color color)
-        {
-            Bitmap photo = new Bitmap(width, height);
-            using (Graphics g = Graphics.FromImage(photo))
-            {
-                g.Clear(color);
-            }
-            return photo;
-        }
-
         /// <summary>
         /// Draws the photos on a white page of pageBound's size through the overload with or
         /// without the margin bound.
         /// </summary>
         private static Bitmap Print(PrintHelper helper, PrintSize size, RectangleF pageBound, bool shrinkFit, bool withMargin, params Image[] photos)
         {
-            Bitmap page = Photo((int)pageBound.Width, (int)pageBound.Height, Color.White);
+            Bitmap page = BitmapHelperTests.Filled((int)pageBound.Width, (int)pageBound.Height, Color.White);
             helper.ImageSize = size;
             using (Graphics g = Graphics.FromImage(page))
             {
@@ -62,7 +52,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void A5X7PhotoIsCentredOnThePage()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Size5X7, PageBound, false, false, Photo(50, 70, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size5X7, PageBound, false, false, BitmapHelperTests.Filled(50, 70, Color.Red));
 
             AssertColor(Color.Red, page, 200, 225);
             AssertColor(Color.Red, page, 650, 875);
@@ -74,7 +64,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void FullPageFillsTheMarginsAndACropKeepsTheMiddleOfTheScene()
         {
-            Bitmap scene = Photo(300, 200, Color.Blue);
+            Bitmap scene = BitmapHelperTests.Filled(300, 200, Color.Blue);
             using (Graphics g = Graphics.FromImage(scene))
             {
                 g.FillRectangle(Brushes.Red, 70, 0, 160, 200);
@@ -91,15 +81,15 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void SmallSizesFollowThePhotosShape()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, false, true, Photo(60, 40, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, false, true, BitmapHelperTests.Filled(60, 40, Color.Red));
             AssertColor(Color.Red, page, 130, 355);
             AssertColor(Color.White, page, 130, 345);
 
-            page = Print(new PrintHelper(), PrintSize.Size2X3, PageBound, false, true, Photo(40, 60, Color.Red));
+            page = Print(new PrintHelper(), PrintSize.Size2X3, PageBound, false, true, BitmapHelperTests.Filled(40, 60, Color.Red));
             AssertColor(Color.Red, page, 330, 405);
             AssertColor(Color.White, page, 320, 405);
 
-            page = Print(new PrintHelper(), PrintSize.Size8X10, PageBound, false, true, Photo(100, 80, Color.Red));
+            page = Print(new PrintHelper(), PrintSize.Size8X10, PageBound, false, true, BitmapHelperTests.Filled(100, 80, Color.Red));
             AssertColor(Color.Red, page, 10, 155);
             AssertColor(Color.White, page, 10, 145);
         }
@@ -107,7 +97,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void ShrinkFitDrawsTheWholePhotoInsideTheSize()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, true, false, Photo(200, 100, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, true, false, BitmapHelperTests.Filled(200, 100, Color.Red));
 
             AssertColor(Color.Red, page, 130, 405);
             AssertColor(Color.Red, page, 720, 695);
@@ -118,7 +108,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void WalletRepeatsThePhotoInEightCells()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Wallet, PageBound, true, true, Photo(30, 20, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Wallet, PageBound, true, true, BitmapHelperTests.Filled(30, 20, Color.Red));
 
             for (int row = 0; row < 4; row++)
             {
@@ -135,7 +125,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void LandscapeWalletLaysFourAcrossAndTwoDown()
         {
-            Bitmap page = Print(new PrintHelper(true, 100), PrintSize.Wallet, new RectangleF(0, 0, 1100, 850), false, false, Photo(20, 30, Color.Red));
+            Bitmap page = Print(new PrintHelper(true, 100), PrintSize.Wallet, new RectangleF(0, 0, 1100, 850), false, false, BitmapHelperTests.Filled(20, 30, Color.Red));
 
             for (int column = 0; column < 4; column++)
             {
@@ -153,7 +143,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
             Image[] photos = new Image[4];
             for (int i = 0; i < 4; i++)
             {
-                Bitmap photo = Photo(35, 50, colors[i]);
+                Bitmap photo = BitmapHelperTests.Filled(35, 50, colors[i]);
                 photo.SetPixel(0, 0, Color.Black);
                 photos[i] = photo;
             }
@@ -187,7 +177,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
             Graphics closed = Graphics.FromImage(new Bitmap(850, 1100));
             closed.Dispose();
 
-            helper.PrintImageBySize(new Image[] { Photo(30, 20, Color.Red) }, closed, PageBound, 0);
+            helper.PrintImageBySize(new Image[] { BitmapHelperTests.Filled(30, 20, Color.Red) }, closed, PageBound, 0);
 
             Assert.Equal(8, errors);
         }
