@@ -20,7 +20,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void AMissingFileGivesAnEmptyChecksum()
         {
-            Assert.Equal(string.Empty, Checksum.GetChecksum(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))));
+            Assert.Equal(string.Empty, Checksum.GetChecksum(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("B") + ".jpg")));
         }
     }
 }

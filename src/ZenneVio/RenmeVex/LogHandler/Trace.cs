@@ -1,8 +1,8 @@
 namespace ZenneVio.RenmeVex.LogHandler
 {
     /// <summary>
-    /// Writes one log line through System.Diagnostics.Trace, marked with its level. The message is
-    /// formatted with its arguments; a message that comes with none is written as it stands.
+    /// Writes one log line through System.Diagnostics.Trace, marked with its level. A message that holds
+    /// "{0}" is formatted with its arguments; any other is written as it stands, with its arguments after it.
     /// </summary>
     public static class Trace
     {
@@ -25,7 +25,7 @@ namespace ZenneVio.RenmeVex.LogHandler
         {
             if (args != null && args.Length > 0)
             {
-                message = string.Format(message, args);
+                message = message.Contains("{0}") ? string.Format(message, args) : message + " " + string.Join(" ", args);
             }
             System.Diagnostics.Trace.WriteLine(message, level);
         }
