@@ -127,14 +127,17 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         {
             string photo = Target("photo.jpg");
             string noExtension = Target("photo");
+            string inDottedFolder = Path.Combine(Directory.CreateDirectory(Target("v1.2")).FullName, "photo");
             Assert.Equal(photo, DownloadFile.GetNewFilename(photo));
 
             File.WriteAllText(photo, "");
             File.WriteAllText(Target("photo(1).jpg"), "");
             File.WriteAllText(noExtension, "");
+            File.WriteAllText(inDottedFolder, "");
 
             Assert.Equal(Target("photo(2).jpg"), DownloadFile.GetNewFilename(photo));
             Assert.Equal(noExtension + "(1)", DownloadFile.GetNewFilename(noExtension));
+            Assert.Equal(inDottedFolder + "(1)", DownloadFile.GetNewFilename(inDottedFolder));
         }
 
         [Fact]

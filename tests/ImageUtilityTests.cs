@@ -28,6 +28,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
             image.SetPixel(1, 2, Color.FromArgb(100, 0, 0, 0));
             image.SetPixel(2, 5, Color.Red);
             image.SetPixel(6, 6, Color.Red);
+            image.SetPixel(4, 8, Color.Red);
 
             Assert.Equal(new RectangleF(2, 5, 4, 1), ImageUtility.GetOpaqueBorder(image).GetBounds());
             Assert.Equal(new RectangleF(1, 1, 5, 5), ImageUtility.GetOpaqueBorder(image, 100).GetBounds());

@@ -137,24 +137,34 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         }
 
         [Fact]
-        public void CardsPutEachPhotoInItsSlotAndLeaveThePhotosAsTheyWere()
+        public void CardsFillEachSlotWithItsPhotoAndLeaveThePhotosAsTheyWere()
         {
             Color[] colors = { Color.Red, Color.Green, Color.Blue, Color.Yellow };
             Image[] photos = new Image[4];
-            for (int i = 0; i < 4; i++)
-            {
-                Bitmap photo = BitmapHelperTests.Filled(35, 50, colors[i]);
-                photo.SetPixel(0, 0, Color.Black);
-                photos[i] = photo;
-            }
-            // Slot centres, row by row: top-left, top-right, bottom-left, bottom-right.
+            // Slot centres, row by row: top-left, top-right, bottom-left, bottom-right. Each slot is 350 by 500.
             Point[] slots = { new Point(241, 291), new Point(608, 291), new Point(241, 808), new Point(608, 808) };
-
-            Bitmap page = Print(new PrintHelper(), PrintSize.VerCard, PageBound, false, true, photos);
             int[] verCardSlots = { 0, 2, 3, 1 };
-            for (int i = 0; i < 4; i++)
+            Bitmap page;
+
+            // A photo wider than its slot loses strips from its sides, a narrower one from top and bottom.
+            foreach (Size shape in new[] { new Size(40, 30), new Size(20, 50) })
             {
-                AssertColor(colors[i], page, slots[verCardSlots[i]].X, slots[verCardSlots[i]].Y);
+                for (int i = 0; i < 4; i++)
+                {
+                    Bitmap photo = BitmapHelperTests.Filled(shape.Width, shape.Height, colors[i]);
+                    photo.SetPixel(0, 0, Color.Black);
+                    photos[i] = photo;
+                }
+
+                page = Print(new PrintHelper(), PrintSize.VerCard, PageBound, false, true, photos);
+                for (int i = 0; i < 4; i++)
+                {
+                    Point centre = slots[verCardSlots[i]];
+                    AssertColor(colors[i], page, centre.X, centre.Y - 230);
+                    AssertColor(colors[i], page, centre.X, centre.Y + 230);
+                    AssertColor(colors[i], page, centre.X - 155, centre.Y);
+                    AssertColor(colors[i], page, centre.X + 155, centre.Y);
+                }
             }
 
             page = Print(new PrintHelper(), PrintSize.HorCard, PageBound, true, true, photos);

@@ -152,7 +152,8 @@ namespace ZenneVio.RenmeVex.Utils {
 			foreach ( KeyValuePair<int, int> row in yP ) {
 				startIndex = row.Key;
 				endIndex = row.Value;
-				if ( startIndex > endIndex ) continue;
+				// A block one row high has no area: GDI+ takes no polygon of two points.
+				if ( startIndex >= endIndex ) continue;
 				polygonParts.Clear();
                  
 				// Out values land as (run value, run start row, run end row), so a run of equal

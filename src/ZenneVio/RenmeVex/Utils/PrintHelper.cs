@@ -985,7 +985,7 @@ namespace ZenneVio.RenmeVex.Utils
 							}
 								
 							imageRatio = (float)m_images[i].Height / (float)m_images[i].Width;
-							if(imageRatio<cropRatio)
+							if(imageRatio>cropRatio)
 							{
 								fitWidth = m_images[i].Width * cropRatio;
 								cropStartPoint.X = 0;
@@ -1017,7 +1017,7 @@ namespace ZenneVio.RenmeVex.Utils
 							}
 								
 							imageRatio = (float)m_images[i].Width / (float)m_images[i].Height;
-							if(imageRatio<cropRatio)
+							if(imageRatio>cropRatio)
 							{
 								fitWidth = m_images[i].Height * cropRatio;
 								cropStartPoint.Y = 0;
@@ -1074,7 +1074,7 @@ namespace ZenneVio.RenmeVex.Utils
 								isRotated = true;
 							}								
 							imageRatio = (float)m_images[i].Height / (float)m_images[i].Width;
-							if(imageRatio<cropRatio)
+							if(imageRatio>cropRatio)
 							{
 								fitWidth = m_images[i].Width * cropRatio;
 								cropStartPoint.X = 0;
@@ -1107,7 +1107,7 @@ namespace ZenneVio.RenmeVex.Utils
 								isRotated = true;
 							}								
 							imageRatio = (float)m_images[i].Width / (float)m_images[i].Height;
-							if(imageRatio<cropRatio)
+							if(imageRatio>cropRatio)
 							{
 								fitWidth = m_images[i].Height * cropRatio;
 								cropStartPoint.Y = 0;

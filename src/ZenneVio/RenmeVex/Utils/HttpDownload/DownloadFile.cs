@@ -390,7 +390,7 @@ namespace ZenneVio.RenmeVex.Utils.HttpDownload
             {
                 string name = filename;
                 int i = 0;
-                int index = filename.LastIndexOf('.');
+                int index = filename.LastIndexOf('.', filename.Length - 1, Path.GetFileName(filename).Length);
                 do
                 {
                     i++;
