@@ -14,7 +14,7 @@ namespace PrintPage
         public static int Main(string[] args)
         {
             PrintSize size;
-            if (args.Length < 3 || !Enum.TryParse(args[1], out size)
+            if (args.Length < 3 || !Enum.TryParse(args[1], out size) || !Enum.IsDefined(typeof(PrintSize), size)
                 || ((size == PrintSize.VerCard || size == PrintSize.HorCard) && args.Length < 6))
             {
                 Console.WriteLine("usage: PrintPage.exe OUTPUT.png PRINTSIZE PHOTO [PHOTO PHOTO PHOTO for VerCard and HorCard]");
