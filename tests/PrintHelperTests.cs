@@ -15,10 +15,10 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         private static readonly Rectangle MarginBound = new Rectangle(50, 50, 750, 1000);
 
         /// <summary>
-        /// Draws the photos on a white page of pageBound's size through the overload with or
-        /// without the margin bound.
+        /// Draws the photos, from the one at nextPhotoIndex, on a white page of pageBound's size
+        /// through the overload with or without the margin bound.
         /// </summary>
-        private static Bitmap Print(PrintHelper helper, PrintSize size, RectangleF pageBound, bool shrinkFit, bool withMargin, params Image[] photos)
+        private static Bitmap Print(PrintHelper helper, PrintSize size, RectangleF pageBound, bool shrinkFit, bool withMargin, int nextPhotoIndex, params Image[] photos)
         {
             Bitmap page = BitmapHelperTests.Filled((int)pageBound.Width, (int)pageBound.Height, Color.White);
             helper.ImageSize = size;
@@ -26,19 +26,19 @@ namespace ZenneVio.RenmeVex.Utils.Tests
             {
                 if (shrinkFit && withMargin)
                 {
-                    helper.PrintImageBySizeShrinkFit(photos, g, pageBound, MarginBound, 0);
+                    helper.PrintImageBySizeShrinkFit(photos, g, pageBound, MarginBound, nextPhotoIndex);
                 }
                 else if (shrinkFit)
                 {
-                    helper.PrintImageBySizeShrinkFit(photos, g, pageBound, 0);
+                    helper.PrintImageBySizeShrinkFit(photos, g, pageBound, nextPhotoIndex);
                 }
                 else if (withMargin)
                 {
-                    helper.PrintImageBySize(photos, g, pageBound, MarginBound, 0);
+                    helper.PrintImageBySize(photos, g, pageBound, MarginBound, nextPhotoIndex);
                 }
                 else
                 {
-                    helper.PrintImageBySize(photos, g, pageBound, 0);
+                    helper.PrintImageBySize(photos, g, pageBound, nextPhotoIndex);
                 }
             }
             return page;
@@ -52,7 +52,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void A5X7PhotoIsCentredOnThePage()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Size5X7, PageBound, false, false, BitmapHelperTests.Filled(50, 70, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size5X7, PageBound, false, false, 0, BitmapHelperTests.Filled(50, 70, Color.Red));
 
             AssertColor(Color.Red, page, 200, 225);
             AssertColor(Color.Red, page, 650, 875);
@@ -70,7 +70,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
                 g.FillRectangle(Brushes.Red, 70, 0, 160, 200);
             }
 
-            Bitmap page = Print(new PrintHelper(), PrintSize.FullPage, PageBound, false, true, scene);
+            Bitmap page = Print(new PrintHelper(), PrintSize.FullPage, PageBound, false, true, 0, scene);
 
             AssertColor(Color.Red, page, 60, 60);
             AssertColor(Color.Red, page, 790, 1040);
@@ -81,23 +81,33 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void SmallSizesFollowThePhotosShape()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, false, true, BitmapHelperTests.Filled(60, 40, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, false, true, 0, BitmapHelperTests.Filled(60, 40, Color.Red));
             AssertColor(Color.Red, page, 130, 355);
             AssertColor(Color.White, page, 130, 345);
 
-            page = Print(new PrintHelper(), PrintSize.Size2X3, PageBound, false, true, BitmapHelperTests.Filled(40, 60, Color.Red));
+            page = Print(new PrintHelper(), PrintSize.Size2X3, PageBound, false, true, 0, BitmapHelperTests.Filled(40, 60, Color.Red));
             AssertColor(Color.Red, page, 330, 405);
             AssertColor(Color.White, page, 320, 405);
 
-            page = Print(new PrintHelper(), PrintSize.Size8X10, PageBound, false, true, BitmapHelperTests.Filled(100, 80, Color.Red));
+            page = Print(new PrintHelper(), PrintSize.Size8X10, PageBound, false, true, 0, BitmapHelperTests.Filled(100, 80, Color.Red));
             AssertColor(Color.Red, page, 10, 155);
             AssertColor(Color.White, page, 10, 145);
+
+            // Photo 1, the tall one, gets a tall 5X7 slot, 500 by 700 cropped or 500 by 667 shrunk.
+            foreach (bool shrinkFit in new[] { false, true })
+            {
+                page = Print(new PrintHelper(), PrintSize.Size5X7, PageBound, shrinkFit, true, 1,
+                    BitmapHelperTests.Filled(400, 300, Color.Red), BitmapHelperTests.Filled(300, 400, Color.Green));
+                AssertColor(Color.Green, page, 200, 225);
+                AssertColor(Color.Green, page, 650, 875);
+                AssertColor(Color.White, page, 100, 550);
+            }
         }
 
         [Fact]
         public void ShrinkFitDrawsTheWholePhotoInsideTheSize()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, true, false, BitmapHelperTests.Filled(200, 100, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Size4X6, PageBound, true, false, 0, BitmapHelperTests.Filled(200, 100, Color.Red));
 
             AssertColor(Color.Red, page, 130, 405);
             AssertColor(Color.Red, page, 720, 695);
@@ -108,7 +118,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void WalletRepeatsThePhotoInEightCells()
         {
-            Bitmap page = Print(new PrintHelper(), PrintSize.Wallet, PageBound, true, true, BitmapHelperTests.Filled(30, 20, Color.Red));
+            Bitmap page = Print(new PrintHelper(), PrintSize.Wallet, PageBound, true, true, 0, BitmapHelperTests.Filled(30, 20, Color.Red));
 
             for (int row = 0; row < 4; row++)
             {
@@ -125,7 +135,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void LandscapeWalletLaysFourAcrossAndTwoDown()
         {
-            Bitmap page = Print(new PrintHelper(true, 100), PrintSize.Wallet, new RectangleF(0, 0, 1100, 850), false, false, BitmapHelperTests.Filled(20, 30, Color.Red));
+            Bitmap page = Print(new PrintHelper(true, 100), PrintSize.Wallet, new RectangleF(0, 0, 1100, 850), false, false, 0, BitmapHelperTests.Filled(20, 30, Color.Red));
 
             for (int column = 0; column < 4; column++)
             {
@@ -156,7 +166,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
                     photos[i] = photo;
                 }
 
-                page = Print(new PrintHelper(), PrintSize.VerCard, PageBound, false, true, photos);
+                page = Print(new PrintHelper(), PrintSize.VerCard, PageBound, false, true, 0, photos);
                 for (int i = 0; i < 4; i++)
                 {
                     Point centre = slots[verCardSlots[i]];
@@ -167,12 +177,26 @@ namespace ZenneVio.RenmeVex.Utils.Tests
                 }
             }
 
-            page = Print(new PrintHelper(), PrintSize.HorCard, PageBound, true, true, photos);
+            // Shrunk, each photo of one shape but its own pixel size shows whole: its colour on the
+            // left and black on the right, near the bottom of its slot. Photo 0 is turned upside down.
+            Size[] pixelSizes = { new Size(30, 40), new Size(60, 80), new Size(15, 20), new Size(30, 40) };
+            for (int i = 0; i < 4; i++)
+            {
+                Bitmap photo = BitmapHelperTests.Filled(pixelSizes[i].Width, pixelSizes[i].Height, Color.Black);
+                using (Graphics g = Graphics.FromImage(photo))
+                {
+                    g.FillRectangle(new SolidBrush(colors[i]), 0, 0, photo.Width / 2, photo.Height);
+                }
+                photos[i] = photo;
+            }
+            page = Print(new PrintHelper(), PrintSize.HorCard, PageBound, true, true, 0, photos);
             int[] horCardSlots = { 1, 3, 2, 0 };
             for (int i = 0; i < 4; i++)
             {
-                AssertColor(colors[i], page, slots[horCardSlots[i]].X, slots[horCardSlots[i]].Y);
-                AssertColor(Color.Black, (Bitmap)photos[i], 0, 0);
+                Point centre = slots[horCardSlots[i]];
+                AssertColor(i == 0 ? Color.Black : colors[i], page, centre.X - 95, centre.Y + 170);
+                AssertColor(i == 0 ? colors[i] : Color.Black, page, centre.X + 95, centre.Y + 170);
+                AssertColor(colors[i], (Bitmap)photos[i], 0, 0);
             }
             AssertColor(Color.White, page, 425, 291);
         }

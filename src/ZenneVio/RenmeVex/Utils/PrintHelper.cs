@@ -61,7 +61,7 @@ namespace ZenneVio.RenmeVex.Utils
 			SizeF destSize = new SizeF();
 			// m_imageSize comes from the ImageSize property and must be set before this call.
 			// Otherwise the enum's default value chooses the layout.
-			destSize = GetDestSizeForCroppedImage(this.m_imageSize);
+			destSize = GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
 			
 			// Obtain the start point for printing the cropped image
 			PointF[] startPoints= GetStartPointForCroppedImage(this.m_imageSize,destSize);
@@ -82,10 +82,10 @@ namespace ZenneVio.RenmeVex.Utils
 
 			// Obtain dest size for printing the cropped iamge
 			SizeF destSize = new SizeF();
-			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize);
+			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
 
 			// Calculate dest image size 				
-			destSize = MathAlgorithm.GetFitSize(this.m_images[0].Size,destSize);
+			destSize = MathAlgorithm.GetFitSize(this.m_images[nextPhotoIndex].Size,destSize);
 			
 			// Obtain the start point for printing the cropped image
 			PointF[] startPoints= GetStartPointForCroppedImage(this.m_imageSize,destSize);
@@ -110,7 +110,7 @@ namespace ZenneVio.RenmeVex.Utils
 
 			// Obtain dest size for printing the cropped iamge
 			SizeF destSize = new SizeF();
-			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize);
+			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
 			
 			// Obtain the start point for printing the cropped image
 			PointF[] startPoints= GetStartPointForCroppedImage(this.m_imageSize,destSize);
@@ -133,10 +133,10 @@ namespace ZenneVio.RenmeVex.Utils
 
 			// Obtain dest size for printing the cropped iamge
 			SizeF destSize = new SizeF();
-			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize);
+			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
 
 			// Calculate dest image size 				
-			destSize = MathAlgorithm.GetFitSize(this.m_images[0].Size,destSize);
+			destSize = MathAlgorithm.GetFitSize(this.m_images[nextPhotoIndex].Size,destSize);
 			
 			// Obtain the start point for printing the cropped image
 			PointF[] startPoints= GetStartPointForCroppedImage(this.m_imageSize,destSize);
@@ -640,7 +640,8 @@ namespace ZenneVio.RenmeVex.Utils
 		/// Obtain DestSize for printing cropped image
 		/// </summary>
 		/// <param name="printSize">print size</param>
-		private SizeF GetDestSizeForCroppedImage(PrintSize printSize)
+		/// <param name="nextPhotoIndex">the printed photo, whose shape picks the orientation.</param>
+		private SizeF GetDestSizeForCroppedImage(PrintSize printSize,int nextPhotoIndex)
 		{
 			SizeF destSize = new SizeF();
 			float width,height;
@@ -675,11 +676,10 @@ namespace ZenneVio.RenmeVex.Utils
 						destSize.Height = width;
 					}
 					break;
-				// Orientation follows m_images[0] even when a different nextPhotoIndex is printed.
 				// A square photo takes the wide 10x8 and 7x5 here, but the tall 4x6 and 2x3 below,
 				// because those comparisons are reversed.
 				case PrintSize.Size8X10:
-					if(m_images[0].Width < m_images[0].Height)
+					if(m_images[nextPhotoIndex].Width < m_images[nextPhotoIndex].Height)
 					{
 						destSize.Width =8*this.m_scaleFactor;
 						destSize.Height = 10*this.m_scaleFactor;
@@ -691,7 +691,7 @@ namespace ZenneVio.RenmeVex.Utils
 					}
 					break;
 				case PrintSize.Size5X7:
-					if(m_images[0].Width < m_images[0].Height)
+					if(m_images[nextPhotoIndex].Width < m_images[nextPhotoIndex].Height)
 					{
 						destSize.Width =5*this.m_scaleFactor;
 						destSize.Height = 7*this.m_scaleFactor;
@@ -703,7 +703,7 @@ namespace ZenneVio.RenmeVex.Utils
 					}
 					break;
 				case PrintSize.Size4X6:
-					if(m_images[0].Width > m_images[0].Height)
+					if(m_images[nextPhotoIndex].Width > m_images[nextPhotoIndex].Height)
 					{
 						destSize.Width =6*this.m_scaleFactor;
 						destSize.Height = 4*this.m_scaleFactor;
@@ -715,7 +715,7 @@ namespace ZenneVio.RenmeVex.Utils
 					}
 					break;
 				case PrintSize.Size2X3:				
-					if(m_images[0].Width > m_images[0].Height)
+					if(m_images[nextPhotoIndex].Width > m_images[nextPhotoIndex].Height)
 					{
 						destSize.Width =3*this.m_scaleFactor;
 						destSize.Height = 2*this.m_scaleFactor;
@@ -1190,13 +1190,10 @@ namespace ZenneVio.RenmeVex.Utils
 						}
 					}
 					break;
-				// The source rectangle is sized from nextPhotoIndex but applied to every
-				// m_images[i]. The four card photos therefore need the same pixel size to be drawn
-				// whole.
 				case PrintSize.VerCard:
-					sourceRectangle = new RectangleF(0,0,m_images[nextPhotoIndex].Width,m_images[nextPhotoIndex].Height);
 					for(int i=0;i<4;i++)
 					{
+						sourceRectangle = new RectangleF(0,0,m_images[i].Width,m_images[i].Height);
 						if(!this.m_isLandScape)
 						{
 							if(i==1 || i==2)
@@ -1249,9 +1246,9 @@ namespace ZenneVio.RenmeVex.Utils
 					}
 					break;
 				case PrintSize.HorCard:
-					sourceRectangle = new RectangleF(0,0,m_images[nextPhotoIndex].Width,m_images[nextPhotoIndex].Height);
 					for(int i=0;i<4;i++)
 					{
+						sourceRectangle = new RectangleF(0,0,m_images[i].Width,m_images[i].Height);
 						if(!this.m_isLandScape)
 						{
 							if(i==0)
