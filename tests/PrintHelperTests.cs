@@ -161,9 +161,7 @@ namespace ZenneVio.RenmeVex.Utils.Tests
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    Bitmap photo = BitmapHelperTests.Filled(shape.Width, shape.Height, colors[i]);
-                    photo.SetPixel(0, 0, Color.Black);
-                    photos[i] = photo;
+                    photos[i] = BitmapHelperTests.Filled(shape.Width, shape.Height, colors[i]);
                 }
 
                 page = Print(new PrintHelper(), PrintSize.VerCard, PageBound, false, true, 0, photos);
