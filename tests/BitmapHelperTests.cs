@@ -51,6 +51,14 @@ namespace ZenneVio.RenmeVex.Utils.Tests
 
             BitmapHelper.EraseBitmap(org, Rectangle.Empty, new Rectangle(0, 0, 20, 20));
             Assert.Equal(255, org.GetPixel(0, 0).A);
+
+            Bitmap photo = new Bitmap(20, 20, PixelFormat.Format24bppRgb);
+            using (Graphics g = Graphics.FromImage(photo))
+            {
+                g.Clear(Color.Red);
+            }
+            BitmapHelper.EraseBitmap(photo, new Rectangle(0, 0, 20, 20), new Rectangle(0, 0, 20, 20));
+            Assert.Equal(Color.Red.ToArgb(), photo.GetPixel(0, 0).ToArgb());
         }
 
         [Fact]

@@ -37,13 +37,15 @@ namespace ZenneVio.RenmeVex.Utils.Tests
         [Fact]
         public void GetGrayImageGreysACopyOrTheImageItself()
         {
-            Bitmap image = new Bitmap(2, 1, PixelFormat.Format32bppArgb);
+            Bitmap image = new Bitmap(3, 1, PixelFormat.Format32bppArgb);
             image.SetPixel(0, 0, Color.FromArgb(255, 200, 100, 0));
+            image.SetPixel(2, 0, Color.FromArgb(100, 200, 100, 0));
 
             Bitmap grey = ImageUtility.GetGrayImage(image);
 
             Assert.Equal(Color.FromArgb(255, 119, 119, 119), grey.GetPixel(0, 0));
             Assert.Equal(0, grey.GetPixel(1, 0).A);
+            Assert.Equal(100, grey.GetPixel(2, 0).A);
             Assert.Equal(Color.FromArgb(255, 200, 100, 0), image.GetPixel(0, 0));
 
             Assert.Same(image, ImageUtility.GetGrayImage(image, true));

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -13,6 +14,9 @@ namespace Calvirel.BrabeLor.Utils
 {
     public class SelfDefineConvert
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public static DateTime ConvertDoubleToDateTime(double d)
         {
             // Scales the value down by ten billion before reading it as an OLE Automation date in
@@ -63,12 +67,20 @@ namespace Calvirel.BrabeLor.Utils
             return timeSpan;
         } 
         /// <summary>
-        /// Builds from a GDI bitmap handle. The output is scaled to width by height regardless of
-        /// the source size.
+        /// Builds from a GDI bitmap handle, which is deleted afterwards. The output is scaled to
+        /// width by height regardless of the source size.
         /// </summary>
         public static BitmapSource ConvertBitmapToBitmapSource(Bitmap bitmap, int width, int height)
         {
-            return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(width, height));           
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(width, height));
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
         public static BitmapSource ConvertBitmapToBitmapSource(Bitmap bitmap)
@@ -101,8 +113,10 @@ namespace Calvirel.BrabeLor.Utils
                     ms.Write(bytes, 0, bytes.Length);
                     // The bitmap is read from the stream while it is open, then converted before
                     // the stream is disposed.
-                    var bitmap = (Bitmap)System.Drawing.Image.FromStream(ms);
-                    bitmapSource = ConvertBitmapToBitmapSource(bitmap);
+                    using (var bitmap = (Bitmap)System.Drawing.Image.FromStream(ms))
+                    {
+                        bitmapSource = ConvertBitmapToBitmapSource(bitmap);
+                    }
                 }
             }
             catch (FormatException e)

@@ -101,7 +101,7 @@ namespace ZenneVio.RenmeVex.Utils
             
             //锁定原始bitmap的rect
             System.Drawing.Imaging.BitmapData bmpData = org.LockBits(rect,
-            System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             IntPtr curPoint = bmpData.Scan0;
             int byteStride = bmpData.Stride;
             int width = rect.Width;
@@ -250,9 +250,10 @@ namespace ZenneVio.RenmeVex.Utils
         public static Bitmap AutoResize7MP(string path)
         {
             Bitmap resizedImg = null;
+            Image img = null;
             try
             {
-                Image img = Image.FromFile(path);
+                img = Image.FromFile(path);
                 // For example 4000 by 3000 = 12,000,000 pixels; the ratio is 0.25, its square root
                 // 0.5, so the result is 2000 by 1500.
                 if (img.Width * img.Height > FIX_SIZE)
@@ -280,6 +281,10 @@ namespace ZenneVio.RenmeVex.Utils
             {
                 // On any failure the result is null, so callers must check for it.
                 Trace.Error("Can not resize photo {0} {1}", path, e.Message);
+                if (img != null)
+                {
+                    img.Dispose();
+                }
             }
             return resizedImg;
         }
@@ -373,9 +378,10 @@ namespace ZenneVio.RenmeVex.Utils
         /// <returns>Landscape or Portrait value</returns>
         public static ImageOrientation PicturesOrientation(string fileName)
         {
-            // The loaded image is never disposed, so the file stays locked after this call.
-            Bitmap bitmap = Image.FromFile(fileName) as Bitmap;
-            return PicturesOrientation(bitmap);
+            using (Image image = Image.FromFile(fileName))
+            {
+                return PicturesOrientation(image as Bitmap);
+            }
         }
 
         /// <summary>

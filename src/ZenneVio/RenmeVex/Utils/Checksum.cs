@@ -45,6 +45,7 @@ namespace ZenneVio.RenmeVex.Utils
                     fs.Dispose();
                     fs = null;
                 }
+                md5.Dispose();
             }
         }
 
@@ -56,13 +57,14 @@ namespace ZenneVio.RenmeVex.Utils
         public static string GetChecksum(byte[] bData)
         {
             //创建一个MD5CryptoServiceProvider对象，用于生成校验和
-            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+            using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
+            {
+                //使用md5对象的ComputeHash方法生成校验和。该hash是一个长度为16的byte[]
+                byte[] retVal = md5.ComputeHash(bData);
 
-            //使用md5对象的ComputeHash方法生成校验和。该hash是一个长度为16的byte[]
-            byte[] retVal = md5.ComputeHash(bData);
-
-            //将hash值转换成`-`相连的XX字符串。并替换`-`为空值
-            return BitConverter.ToString(retVal).Replace("-", string.Empty);
+                //将hash值转换成`-`相连的XX字符串。并替换`-`为空值
+                return BitConverter.ToString(retVal).Replace("-", string.Empty);
+            }
         }
     }
 }

@@ -67,7 +67,7 @@ namespace ZenneVio.RenmeVex.Utils {
                         // Weighted luminance, e.g. R=200, G=100, B=50 gives 60+59+5.5, which
                         // rounds to 125.
                         int c = Convert.ToInt32 ( oldPiexl.R * 0.3f + oldPiexl.G * 0.59f + oldPiexl.B * 0.11f );
-                        image.SetPixel ( i, j, Color.FromArgb ( c, c, c ) );
+                        image.SetPixel ( i, j, Color.FromArgb ( oldPiexl.A, c, c, c ) );
                     }
                 }
             }

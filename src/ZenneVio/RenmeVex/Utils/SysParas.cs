@@ -274,9 +274,7 @@ namespace ZenneVio.RenmeVex.Utils
         public static bool CheckMiddlewareStart()
         {
             Process[] middler = Process.GetProcessesByName("ZenneVio Photo Software Middleware");
-            // Returns true only when more than one middleware process exists; a single running
-            // copy counts as not started.
-            if (middler.Length > 1)
+            if (middler.Length > 0)
             {
                 Trace.Information("Currencty, middleware have been run!");
                 return true;

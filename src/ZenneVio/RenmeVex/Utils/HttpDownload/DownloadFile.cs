@@ -217,9 +217,9 @@ namespace ZenneVio.RenmeVex.Utils.HttpDownload
                     _subThreads[i].Name = i.ToString();
                     _subThreads[i].Start();
                 }
-                else
+                else if (Interlocked.Increment(ref _threadFinishedCount) == _subThreads.Length)
                 {
-                    _threadFinishedCount++;
+                    DownloadFinished();
                 }
             }
         }
@@ -284,7 +284,10 @@ namespace ZenneVio.RenmeVex.Utils.HttpDownload
                     writer.Flush();
 
                     packet.LoadSize += read;
-                    _fileInfo.BlockLeftSize += read;
+                    lock (_fileInfo)
+                    {
+                        _fileInfo.BlockLeftSize += read;
+                    }
 
                     if (DataReceived != null)
                     {
