@@ -57,7 +57,7 @@ namespace ZenneVio.RenmeVex.Utils {
 		/// <param name="image">原始图</param>
 		private static void TransformGray ( System.Drawing.Bitmap image ) {
 			if ( image == null ) return;
-            Color newPiexl = Color.Empty, oldPiexl = Color.Empty;
+            Color oldPiexl = Color.Empty;
             
             for ( int i = 0; i < image.Width; i++ ) {
                 for ( int j = 0; j < image.Height; j++ ) {
@@ -145,7 +145,7 @@ namespace ZenneVio.RenmeVex.Utils {
 			#endregion
 
 			#region 计算包围图形容器
-			int middleXBegin = 0, middleXEnd = 0, middleYIndex = 0;
+			int runX = 0, runStartY = 0, runEndY = 0;
 			List<Point> polygonParts = new List<Point>();
 			// 遍历包含不透明点的行集合, 按照顺时针的方向计算 不透明点 集合,
 			//	取决于遍历得到的 行集合是从上往下遍历, 根据不透明点在某行中的位置进行定位将所有的点列表组装
@@ -156,15 +156,15 @@ namespace ZenneVio.RenmeVex.Utils {
 				if ( startIndex >= endIndex ) continue;
 				polygonParts.Clear();
                  
-				// Out values land as (run value, run start row, run end row), so a run of equal
-				// left edges becomes one vertical segment at x = run value, not one point per row.
-				if ( GetMiddleStabileRegion ( leftPoints, startIndex, endIndex - startIndex + 1, out middleXBegin, out middleXEnd, out middleYIndex ) ) {
-					for ( int i = startIndex; i < middleXEnd; i++ ) {
+				// A run of equal left edges becomes one vertical segment at x = runX, not one point
+				// per row.
+				if ( GetMiddleStabileRegion ( leftPoints, startIndex, endIndex - startIndex + 1, out runX, out runStartY, out runEndY ) ) {
+					for ( int i = startIndex; i < runStartY; i++ ) {
 						polygonParts.Add ( new Point ( leftPoints[i], i ) );
 					}
-					polygonParts.Add ( new Point ( middleXBegin, middleXEnd ) );
-					polygonParts.Add ( new Point ( middleXBegin, middleYIndex ) );
-					for ( int i = middleYIndex + 1; i <= endIndex; i++ ) {
+					polygonParts.Add ( new Point ( runX, runStartY ) );
+					polygonParts.Add ( new Point ( runX, runEndY ) );
+					for ( int i = runEndY + 1; i <= endIndex; i++ ) {
 						polygonParts.Add ( new Point ( leftPoints[i], i ) );
 					}
 				} else {
@@ -176,13 +176,13 @@ namespace ZenneVio.RenmeVex.Utils {
 
 				// Mirrors the left side in reverse row order, so the run's end row comes before
 				// its start row.
-				if ( GetMiddleStabileRegion ( rightPoints, startIndex, endIndex - startIndex + 1, out middleXBegin, out middleXEnd, out middleYIndex ) ) {
-					for ( int i = endIndex; i > middleYIndex; i-- ) {
+				if ( GetMiddleStabileRegion ( rightPoints, startIndex, endIndex - startIndex + 1, out runX, out runStartY, out runEndY ) ) {
+					for ( int i = endIndex; i > runEndY; i-- ) {
 						polygonParts.Add ( new Point ( rightPoints[i], i ) );
 					}
-					polygonParts.Add ( new Point ( middleXBegin, middleYIndex ) );
-					polygonParts.Add ( new Point ( middleXBegin, middleXEnd ) );
-					for ( int i = middleXEnd - 1; i >= startIndex; i-- ) {
+					polygonParts.Add ( new Point ( runX, runEndY ) );
+					polygonParts.Add ( new Point ( runX, runStartY ) );
+					for ( int i = runStartY - 1; i >= startIndex; i-- ) {
 						polygonParts.Add ( new Point ( rightPoints[i], i ) );
 					}
 				} else {
