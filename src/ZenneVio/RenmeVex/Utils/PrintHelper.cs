@@ -392,7 +392,7 @@ namespace ZenneVio.RenmeVex.Utils
 		{	
 			PointF[] startPoints=null;
 			float width,height,offsetX,offsetY,spacing;
-			int x,y,index;
+			int row,column,index;
 			float realOffsetX,realOffsetY;
 			// This computes the top-left corner of each photo on the page. Single sizes return one
 			// point, Wallet returns eight and the cards return four. Callers index these arrays by
@@ -460,7 +460,7 @@ namespace ZenneVio.RenmeVex.Utils
 					{
 						spacing = this.m_pageBound.Width / 50;
 					}
-					x=0;y=0; index=0;				
+					row=0;column=0; index=0;				
 					if(!this.m_isLandScape)
 					{
 						if(destSize.Width>=destSize.Height)
@@ -476,18 +476,17 @@ namespace ZenneVio.RenmeVex.Utils
 						offsetX=(this.m_pageBound.Width - width*2 - spacing)/2;
 						offsetY=(this.m_pageBound.Height - height*4 - spacing*3)/2;
 						realOffsetY = offsetY;
-						// x counts rows and y counts columns. y is reset by hand after each row
-						// because it is declared outside the loops, and index fills the array row
-						// by row.
-						for(;x<4;x++)
+						// column is reset by hand after each row because it is declared outside the
+						// loops, and index fills the array row by row.
+						for(;row<4;row++)
 						{
 							realOffsetX=offsetX;
-							for(;y<2;y++)
+							for(;column<2;column++)
 							{					
 								startPoints[index++] = new PointF(realOffsetX,realOffsetY);
 								realOffsetX+=spacing+width;
 							}
-							y=0;
+							column=0;
 							realOffsetY += spacing + height;
 						}
 					}
@@ -506,15 +505,15 @@ namespace ZenneVio.RenmeVex.Utils
 						offsetX=(this.m_pageBound.Width - width*4 - spacing*3)/2;
 						offsetY=(this.m_pageBound.Height - height*2 - spacing)/2;
 						realOffsetY = offsetY;
-						for(;x<2;x++)
+						for(;row<2;row++)
 						{
 							realOffsetX=offsetX;
-							for(;y<4;y++)
+							for(;column<4;column++)
 							{					
 								startPoints[index++] = new PointF(realOffsetX,realOffsetY);
 								realOffsetX+=spacing+width;
 							}
-							y=0;
+							column=0;
 							realOffsetY += spacing + height;
 						}
 					}
@@ -531,7 +530,7 @@ namespace ZenneVio.RenmeVex.Utils
 					{
 						spacing = this.m_pageBound.Width / 50;
 					}
-					x=0;y=0; index=0;
+					row=0;column=0; index=0;
 					if(!this.m_isLandScape)
 					{
 						width = destSize.Width;
@@ -539,15 +538,15 @@ namespace ZenneVio.RenmeVex.Utils
 						offsetX=(this.m_pageBound.Width - width*2 - spacing)/2;
 						offsetY=(this.m_pageBound.Height - height*2 - spacing)/2;
 						realOffsetY = offsetY;
-						for(;x<2;x++)
+						for(;row<2;row++)
 						{
 							realOffsetX=offsetX;
-							for(;y<2;y++)
+							for(;column<2;column++)
 							{					
 								startPoints[index++] = new PointF(realOffsetX,realOffsetY);
 								realOffsetX+=spacing+width;
 							}
-							y=0;
+							column=0;
 							realOffsetY += spacing + height;
 						}
 					}
@@ -558,15 +557,15 @@ namespace ZenneVio.RenmeVex.Utils
 						offsetX=(this.m_pageBound.Width - width*2 - spacing)/2;
 						offsetY=(this.m_pageBound.Height - height*2 - spacing)/2;
 						realOffsetY = offsetY;
-						for(;x<2;x++)
+						for(;row<2;row++)
 						{
 							realOffsetX=offsetX;
-							for(;y<2;y++)
+							for(;column<2;column++)
 							{					
 								startPoints[index++] = new PointF(realOffsetX,realOffsetY);
 								realOffsetX+=spacing+width;
 							}
-							y=0;
+							column=0;
 							realOffsetY += spacing + height;
 						}
 					}
@@ -581,7 +580,7 @@ namespace ZenneVio.RenmeVex.Utils
 					{
 						spacing = this.m_pageBound.Width / 50;
 					}
-					x=0;y=0; index=0;
+					row=0;column=0; index=0;
 					if(!this.m_isLandScape)
 					{
 						width = destSize.Width;
@@ -589,15 +588,15 @@ namespace ZenneVio.RenmeVex.Utils
 						offsetX=(this.m_pageBound.Width - width*2 - spacing)/2;
 						offsetY=(this.m_pageBound.Height - height*2 - spacing)/2;
 						realOffsetY = offsetY;
-						for(;x<2;x++)
+						for(;row<2;row++)
 						{
 							realOffsetX=offsetX;
-							for(;y<2;y++)
+							for(;column<2;column++)
 							{					
 								startPoints[index++] = new PointF(realOffsetX,realOffsetY);
 								realOffsetX+=spacing+width;
 							}
-							y=0;
+							column=0;
 							realOffsetY += spacing + height;
 						}
 					}
@@ -608,15 +607,15 @@ namespace ZenneVio.RenmeVex.Utils
 						offsetX=(this.m_pageBound.Width - width*2 - spacing)/2;
 						offsetY=(this.m_pageBound.Height - height*2 - spacing)/2;
 						realOffsetY = offsetY;
-						for(;x<2;x++)
+						for(;row<2;row++)
 						{
 							realOffsetX=offsetX;
-							for(;y<2;y++)
+							for(;column<2;column++)
 							{					
 								startPoints[index++] = new PointF(realOffsetX,realOffsetY);
 								realOffsetX+=spacing+width;
 							}
-							y=0;
+							column=0;
 							realOffsetY += spacing + height;
 						}
 					}
@@ -987,17 +986,17 @@ namespace ZenneVio.RenmeVex.Utils
 							imageRatio = (float)m_images[i].Height / (float)m_images[i].Width;
 							if(imageRatio>cropRatio)
 							{
-								fitWidth = m_images[i].Width * cropRatio;
+								fitHeight = m_images[i].Width * cropRatio;
 								cropStartPoint.X = 0;
-								cropStartPoint.Y = (m_images[i].Height - fitWidth)/2;
-								sourceRectangle = new RectangleF(cropStartPoint,new SizeF(m_images[i].Width,fitWidth));
+								cropStartPoint.Y = (m_images[i].Height - fitHeight)/2;
+								sourceRectangle = new RectangleF(cropStartPoint,new SizeF(m_images[i].Width,fitHeight));
 							}
 							else
 							{
-								fitHeight = m_images[i].Height / cropRatio;						
+								fitWidth = m_images[i].Height / cropRatio;						
 								cropStartPoint.Y = 0;
-								cropStartPoint.X = (m_images[i].Width - fitHeight)/2;
-								sourceRectangle = new RectangleF(cropStartPoint,new SizeF(fitHeight,m_images[i].Height));
+								cropStartPoint.X = (m_images[i].Width - fitWidth)/2;
+								sourceRectangle = new RectangleF(cropStartPoint,new SizeF(fitWidth,m_images[i].Height));
 							}
 						}
 						else
@@ -1076,17 +1075,17 @@ namespace ZenneVio.RenmeVex.Utils
 							imageRatio = (float)m_images[i].Height / (float)m_images[i].Width;
 							if(imageRatio>cropRatio)
 							{
-								fitWidth = m_images[i].Width * cropRatio;
+								fitHeight = m_images[i].Width * cropRatio;
 								cropStartPoint.X = 0;
-								cropStartPoint.Y = (m_images[i].Height - fitWidth)/2;
-								sourceRectangle = new RectangleF(cropStartPoint,new SizeF(m_images[i].Width,fitWidth));
+								cropStartPoint.Y = (m_images[i].Height - fitHeight)/2;
+								sourceRectangle = new RectangleF(cropStartPoint,new SizeF(m_images[i].Width,fitHeight));
 							}
 							else
 							{
-								fitHeight = m_images[i].Height / cropRatio;						
+								fitWidth = m_images[i].Height / cropRatio;						
 								cropStartPoint.Y = 0;
-								cropStartPoint.X = (m_images[i].Width - fitHeight)/2;
-								sourceRectangle = new RectangleF(cropStartPoint,new SizeF(fitHeight,m_images[i].Height));
+								cropStartPoint.X = (m_images[i].Width - fitWidth)/2;
+								sourceRectangle = new RectangleF(cropStartPoint,new SizeF(fitWidth,m_images[i].Height));
 							}
 						}
 						else
