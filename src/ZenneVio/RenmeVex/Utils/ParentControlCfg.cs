@@ -22,9 +22,8 @@ namespace ZenneVio.RenmeVex.Utils
         /// <returns>加密后的密文</returns>
         public static string MD5Encrypt(string password)
         {
-            string cl = password;
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-            byte[] s = System.Text.Encoding.UTF8.GetBytes(cl);
+            byte[] s = System.Text.Encoding.UTF8.GetBytes(password);
             byte[] t = md5.ComputeHash(s);
             md5.Clear();
             string pwd = "";
@@ -99,9 +98,9 @@ namespace ZenneVio.RenmeVex.Utils
             eSoundEffectSave.InnerText = "50";
             nSoundEffect.AppendChild(eSoundEffectSave);
 
-            XmlElement eSetScreenSolution = document.CreateElement("SetScreenResolution");
-            eSetScreenSolution.InnerText = "true";
-            root.AppendChild(eSetScreenSolution);
+            XmlElement eSetScreenResolution = document.CreateElement("SetScreenResolution");
+            eSetScreenResolution.InnerText = "true";
+            root.AppendChild(eSetScreenResolution);
 
 
             XmlElement eAutoUpdate = document.CreateElement("AutoUpdate");
@@ -113,13 +112,13 @@ namespace ZenneVio.RenmeVex.Utils
             eErasePhotosAfter.InnerText = "false";
             root.AppendChild(eErasePhotosAfter);
 
-            XmlElement eStartWithWindows = document.CreateElement("IsPrintSetPortrait");
-            eStartWithWindows.InnerText = "true";
-            root.AppendChild(eStartWithWindows);
+            XmlElement eIsPrintSetPortrait = document.CreateElement("IsPrintSetPortrait");
+            eIsPrintSetPortrait.InnerText = "true";
+            root.AppendChild(eIsPrintSetPortrait);
 
-            XmlElement eHideWhileRenmevexStarts = document.CreateElement("HidePhotoAlready");
-            eHideWhileRenmevexStarts.InnerText = "true";
-            root.AppendChild(eHideWhileRenmevexStarts);
+            XmlElement eHidePhotoAlready = document.CreateElement("HidePhotoAlready");
+            eHidePhotoAlready.InnerText = "true";
+            root.AppendChild(eHidePhotoAlready);
 
             XmlElement eAllowSetDesktop = document.CreateElement("AllowSetDesktop");
             eAllowSetDesktop.InnerText = "true";
