@@ -169,7 +169,7 @@ namespace Calvirel.BrabeLor.Utils
 
                     transformedBitmap = new TransformedBitmap();
                     transformedBitmap.BeginInit();
-                    transformedBitmap.Source = (BitmapSource)renderBitmap;
+                    transformedBitmap.Source = renderBitmap;
                     // Scales the render so that actualRenderedWidth maps to 640 pixels. For
                     // example, a rendered width of 320 gives scale 2.
                     const double OutputScreenWidth = 640.0d;
@@ -188,7 +188,7 @@ namespace Calvirel.BrabeLor.Utils
 
                 transformedBitmap = new TransformedBitmap();
                 transformedBitmap.BeginInit();
-                transformedBitmap.Source = (BitmapSource)targetBitmap;
+                transformedBitmap.Source = targetBitmap;
                 transformedBitmap.EndInit();
 
                 // Adds a frame to the caller's encoder, so each encoder should be used for one
@@ -224,7 +224,7 @@ namespace Calvirel.BrabeLor.Utils
 
                 TransformedBitmap transformedBitmap = new TransformedBitmap();
                 transformedBitmap.BeginInit();
-                transformedBitmap.Source = (BitmapSource)renderBitmap;
+                transformedBitmap.Source = renderBitmap;
                 transformedBitmap.EndInit();
 
                 encoder.Frames.Add(BitmapFrame.Create(transformedBitmap));

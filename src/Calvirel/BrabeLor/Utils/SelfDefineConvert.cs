@@ -169,7 +169,6 @@ namespace Calvirel.BrabeLor.Utils
                         throw new NotSupportedException("The buffer of the thumbnail is too large.");
                     }
 
-                    Convert.ToInt32(ms.Length);
                     byte[] bytes = ms.ToArray();
                     str = Convert.ToBase64String(bytes);
                 }
@@ -194,9 +193,7 @@ namespace Calvirel.BrabeLor.Utils
         /// </summary>
         public static int ConvertColorToAGRB(System.Windows.Media.Color color)
         {
-            int value = 0;
-            value = (System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B)).ToArgb();
-            return value;
+            return System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B).ToArgb();
         }
     }
 }

@@ -42,8 +42,8 @@ namespace ZenneVio.RenmeVex.Utils
             // Bytes of padding at the end of each row; both buffers are 32bpp and the same width,
             // so the source stride is reused for the target.
             int align = alignment - width * 4;
-            byte* pOrgDataMask = (byte*)(void*)iOrgDataMask;
-            byte* pDataTmp = (byte*)(void*)iDataTmp;
+            byte* pOrgDataMask = (byte*)iOrgDataMask;
+            byte* pDataTmp = (byte*)iDataTmp;
             for (int j = 0; j < height; j++)
             {
                 for (int i = 0; i < width; i++)
@@ -112,7 +112,7 @@ namespace ZenneVio.RenmeVex.Utils
             int offsetY = rect.Y - eraseRect.Y;
             int align = byteStride - width * 4;
 
-            byte* point = (byte*)(void*)curPoint;
+            byte* point = (byte*)curPoint;
 
             int half_H = eraseRect.Height / 2;
             int half_W = eraseRect.Width / 2;
@@ -175,8 +175,8 @@ namespace ZenneVio.RenmeVex.Utils
             IntPtr iDataTmp = bmDataTmp.Scan0;
             int alignment = bmDataMask.Stride;
             int align = alignment - width * 4;
-            byte* pOrgDataMask = (byte*)(void*)iOrgDataMask;
-            byte* pDataTmp = (byte*)(void*)iDataTmp;
+            byte* pOrgDataMask = (byte*)iOrgDataMask;
+            byte* pDataTmp = (byte*)iDataTmp;
             int i, j;
             for (i = 0; i < height; i++)
             {

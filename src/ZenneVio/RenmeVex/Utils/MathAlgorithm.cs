@@ -21,7 +21,6 @@ namespace ZenneVio.RenmeVex.Utils
         {
             int big, small;
             int num;
-            int tempGCD;
 
             if (num1 > num2)
             {
@@ -38,9 +37,7 @@ namespace ZenneVio.RenmeVex.Utils
                 big = small;
                 small = num;
             }
-            tempGCD = big;
-
-            GCD = tempGCD;
+            GCD = big;
 
         }
 
@@ -55,7 +52,6 @@ namespace ZenneVio.RenmeVex.Utils
         {
             int big, small;
             int num;
-            int tempGCD;
 
             if (num1 > num2)
             {
@@ -72,9 +68,8 @@ namespace ZenneVio.RenmeVex.Utils
                 big = small;
                 small = num;
             }
-            tempGCD = big;
 
-            LCM = (num1 * num2) / tempGCD;
+            LCM = (num1 * num2) / big;
         }
 
         public static void GetFewSize(Size originalSize, out Size desSize, Size referenceSize, bool isBigger)
@@ -123,11 +118,11 @@ namespace ZenneVio.RenmeVex.Utils
             scaleHeight = referenceSize.Height / originalHeight;
             if (scaleHeight < scaleWidth)
             {
-                scale = (float)scaleHeight;
+                scale = scaleHeight;
             }
             else
             {
-                scale = (float)scaleWidth;
+                scale = scaleWidth;
             }
 
             float thumbnailWidth = originalWidth * scale;
@@ -152,14 +147,14 @@ namespace ZenneVio.RenmeVex.Utils
             scaleHeight = referenceSize.Height / originalHeight;
             if (scaleHeight < scaleWidth)
             {
-                scale = (float)scaleHeight;
+                scale = scaleHeight;
 
                 x = (referenceSize.Width - originalWidth * scale) / 2;
 
             }
             else
             {
-                scale = (float)scaleWidth;
+                scale = scaleWidth;
                 y = (referenceSize.Height - originalHeight * scale) / 2;
             }
 
@@ -181,10 +176,10 @@ namespace ZenneVio.RenmeVex.Utils
             switch (Dimension)
             {
                 case Dimensions.Width:
-                    scale = (float)Size / (float)originalWidth;
+                    scale = Size / originalWidth;
                     break;
                 default:
-                    scale = (float)Size / (float)originalHeight;
+                    scale = Size / originalHeight;
                     break;
             }
 

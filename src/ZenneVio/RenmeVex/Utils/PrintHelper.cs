@@ -58,10 +58,9 @@ namespace ZenneVio.RenmeVex.Utils
 			
 
 			// Obtain dest size for printing the cropped iamge
-			SizeF destSize = new SizeF();
 			// m_imageSize comes from the ImageSize property and must be set before this call.
 			// Otherwise the enum's default value chooses the layout.
-			destSize = GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
+			SizeF destSize = GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
 			
 			// Obtain the start point for printing the cropped image
 			PointF[] startPoints= GetStartPointForCroppedImage(this.m_imageSize,destSize);
@@ -81,8 +80,7 @@ namespace ZenneVio.RenmeVex.Utils
 			
 
 			// Obtain dest size for printing the cropped iamge
-			SizeF destSize = new SizeF();
-			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
+			SizeF destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
 
 			// Calculate dest image size 				
 			destSize = MathAlgorithm.GetFitSize(this.m_images[nextPhotoIndex].Size,destSize);
@@ -109,8 +107,7 @@ namespace ZenneVio.RenmeVex.Utils
 			this.m_marginBound = marginBound;
 
 			// Obtain dest size for printing the cropped iamge
-			SizeF destSize = new SizeF();
-			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
+			SizeF destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
 			
 			// Obtain the start point for printing the cropped image
 			PointF[] startPoints= GetStartPointForCroppedImage(this.m_imageSize,destSize);
@@ -132,8 +129,7 @@ namespace ZenneVio.RenmeVex.Utils
 			this.m_marginBound = marginBound;
 
 			// Obtain dest size for printing the cropped iamge
-			SizeF destSize = new SizeF();
-			destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
+			SizeF destSize = this.GetDestSizeForCroppedImage(this.m_imageSize,nextPhotoIndex);
 
 			// Calculate dest image size 				
 			destSize = MathAlgorithm.GetFitSize(this.m_images[nextPhotoIndex].Size,destSize);
@@ -237,8 +233,7 @@ namespace ZenneVio.RenmeVex.Utils
 		public static void GetImageFromMultiFramePic(System.Drawing.Image image, out System.Drawing.Image returnImage, int pageNumber)
 		{
 			
-			System.IO.MemoryStream ms = null;
-			ms =new System.IO.MemoryStream();
+			System.IO.MemoryStream ms = new System.IO.MemoryStream();
 			System.Guid objGuid = image.FrameDimensionsList[0];
 			FrameDimension frameDimension = new FrameDimension(objGuid);
 			// This changes the active frame of the caller's image, and the change stays after
@@ -272,8 +267,7 @@ namespace ZenneVio.RenmeVex.Utils
 			outSmallImage = b;
 
 
-			System.IO.MemoryStream ms = null;
-			ms =new System.IO.MemoryStream();
+			System.IO.MemoryStream ms = new System.IO.MemoryStream();
 			System.Guid objGuid = image.FrameDimensionsList[0];
 			FrameDimension frameDimension = new FrameDimension(objGuid);
 			image.SelectActiveFrame(frameDimension, pageNumber);			

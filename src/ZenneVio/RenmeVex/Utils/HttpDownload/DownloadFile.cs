@@ -64,8 +64,7 @@ namespace ZenneVio.RenmeVex.Utils.HttpDownload
 
         public DownloadFile(string fileName)
         {
-            DownloadFileInfo fileinfo = CreateDownloadFile(fileName);
-            _fileInfo = fileinfo;
+            _fileInfo = CreateDownloadFile(fileName);
 
             _threadNumber = _fileInfo.Packets.Length;
 
