@@ -298,16 +298,16 @@ namespace ZenneVio.RenmeVex.Utils
             //get image
             try
             {
-                Bitmap re = new Bitmap(targetSize.Width, targetSize.Height);
+                Bitmap cropped = new Bitmap(targetSize.Width, targetSize.Height);
 
-                re.SetResolution(image.HorizontalResolution, image.VerticalResolution);
-                Graphics g = Graphics.FromImage(re);
+                cropped.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+                Graphics g = Graphics.FromImage(cropped);
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 g.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
                 g.DrawImage(image, new Rectangle(0, 0, targetSize.Width, targetSize.Height), x, y, targetSize.Width, targetSize.Height, GraphicsUnit.Pixel);
                 g.Dispose();
-                return re;
+                return cropped;
             }
             catch (Exception e)
             {

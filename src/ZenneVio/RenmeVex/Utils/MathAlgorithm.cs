@@ -74,7 +74,7 @@ namespace ZenneVio.RenmeVex.Utils
 
         public static void GetFewSize(Size originalSize, out Size desSize, Size referenceSize, bool isBigger)
         {
-            int temp = 1;
+            int multiple = 1;
 
             int gcd = 0;
             GreatestComDivisor(originalSize.Height, originalSize.Width, out gcd);
@@ -84,7 +84,7 @@ namespace ZenneVio.RenmeVex.Utils
 
             if (isBigger)
             {
-                for (; (width * temp) < referenceSize.Width || (height * temp) < referenceSize.Height; temp++)
+                for (; (width * multiple) < referenceSize.Width || (height * multiple) < referenceSize.Height; multiple++)
                 {
                 }
             }
@@ -92,17 +92,17 @@ namespace ZenneVio.RenmeVex.Utils
             {
                 int min1 = (int)Math.Ceiling(referenceSize.Width * 1.0m / width);
                 int min2 = (int)Math.Ceiling(referenceSize.Height * 1.0m / height);
-                temp = Math.Max(min1, min2);
-                for (; (width * temp) > referenceSize.Width || (height * temp) > referenceSize.Height; temp--)
+                multiple = Math.Max(min1, min2);
+                for (; (width * multiple) > referenceSize.Width || (height * multiple) > referenceSize.Height; multiple--)
                 {
-                    if (temp == 1)
+                    if (multiple == 1)
                     {
                         break;
                     }
                 }
             }
 
-            desSize = new Size(width * temp, height * temp);
+            desSize = new Size(width * multiple, height * multiple);
         }
 
         public static SizeF GetFitSize(SizeF originalSize, SizeF referenceSize)
